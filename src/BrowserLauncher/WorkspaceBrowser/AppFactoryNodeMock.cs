@@ -1,13 +1,9 @@
 using System;
 using Dazzle.Model;
-using Dazzle.Config;
 using System.Net.Http;
 using Dazzle.Logger;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Dazzle.Http.Client;
-using Dazzle.Extensions;
-using Dazzle.DSInterface;
 using System.Text.Json;
 
 namespace BrowserLauncher.WorkspaceBrowser

@@ -1,9 +1,6 @@
 using System.Net.Http;
 using System.Text.Json;
-using Obrotro.Authman;
 using Dazzle.BrowserLauncher;
-using Dazzle.Config;
-using Dazzle.Interfaces;
 using Dazzle.Launcher.WorkspaceBrowser;
 using Dazzle.Logger;
 using Dazzle.Model;

@@ -2,7 +2,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 {
     public class BrowserManagerFactory
     {
-        public static WorkspaceBrowserManager CreateInstance(BrowserLauncherHelper.IBrowserMessageHandler browserMessageHandler)
+        public static WorkspaceBrowserManager CreateInstance(IBrowserMessageHandler browserMessageHandler)
         {
             return new WorkspaceBrowserManager(browserMessageHandler);
         }

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text.Json;
 using BrowserLauncher.WorkspaceBrowser;
 using Dazzle.BrowserLauncher;
-using Dazzle.Config;
 using Dazzle.Logger;
 using Dazzle.Model;
 

@@ -181,6 +181,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             if (subscribe)
             {
                 Tracer.CEB.Trace("Registering handlers for aml token update events", Array.Empty<object>());
+                GalretiaBrowserHelper.Manager = this;
 
                 EventManager.Register(new List<string> { "PrimaryTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.PrimaryTokenUpdated);
                 EventManager.Register(new List<string> { "OIDCTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.OIDCTokenUpdated);
