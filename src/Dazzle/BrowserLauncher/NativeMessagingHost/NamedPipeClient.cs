@@ -60,19 +60,26 @@ namespace Dazzle.BrowserLauncher.NativeMessagingHost
         }
 
         /// <summary>
-        /// Fills the whole buffer; 0 once the browser has closed the pipe.
+        /// Fills the whole buffer; 0 once the browser has closed the pipe, or reset it on its way out.
         /// </summary>
         public async Task<int> ReadAsync(byte[] buffer)
         {
             int total = 0;
-            while (total < buffer.Length)
+            try
             {
-                int read = await _pipe.ReadAsync(buffer, total, buffer.Length - total);
-                if (read == 0)
+                while (total < buffer.Length)
                 {
-                    return 0;
+                    int read = await _pipe.ReadAsync(buffer, total, buffer.Length - total);
+                    if (read == 0)
+                    {
+                        return 0;
+                    }
+                    total += read;
                 }
-                total += read;
+            }
+            catch (IOException)
+            {
+                return 0;
             }
 
             return total;
