@@ -391,14 +391,14 @@ namespace Dazzle.Launcher.WorkspaceBrowser
                 {
                     Tracer.CEB.Trace("LaunchBrowserInStandaloneMode: Bringing the existing browser window to foreground", Array.Empty<object>());
                     processHelper.BringWindowToForeground("ObrotroEnterpriseBrowser");
-                    return LaunchStatus.LaunchedWithEnterpriseBrowser;
+                    return LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser;
                 }
 
                 string parameter = string.Format("{0} {1}", QuoteArgument(url), _browserConfig.BrowserCmdLineArgs);
                 ProcessStartInfo processStartInfo = new ProcessStartInfo(_browserConfig.BrowserExePath, parameter);
                 Process startProcess = Process.Start(processStartInfo);
                 Tracer.CEB.Trace("LaunchBrowserInStandaloneMode: Creating a new browser instance with Process ID: {0}", startProcess.Id);
-                return LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser;
+                return LaunchStatus.LaunchedWithEnterpriseBrowser;
             }
             catch (Exception e)
             {
