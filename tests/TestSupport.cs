@@ -63,8 +63,9 @@ namespace BrowserLauncher.Tests
         {
             string exe = Path.Combine(_dir, Constants.ObrotroWorkspaceBrowser);
             File.Copy("/bin/sleep", exe);
-            _running.Add(Process.Start(exe, "30"));
-            return _running[0];
+            Process running = Process.Start(exe, "30");
+            _running.Add(running);
+            return running;
         }
 
         public static void SetInstallPath(string path)
@@ -88,7 +89,8 @@ namespace BrowserLauncher.Tests
 
         public void Dispose()
         {
-            foreach (int pid in Pids.Concat(_running.Select(p => p.Id)))
+            int[] pids = Pids.Concat(_running.Select(p => p.Id)).ToArray();
+            foreach (int pid in pids)
             {
                 try
                 {
@@ -99,7 +101,7 @@ namespace BrowserLauncher.Tests
                     // already gone
                 }
             }
-            Wait.Until(() => Pids.All(NotRunning));
+            Wait.Until(() => pids.All(NotRunning));
             Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Obrotro", false);
             Directory.Delete(_dir, true);
         }
