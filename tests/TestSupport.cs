@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using BrowserLauncher.WorkspaceBrowser;
 using BrowserLauncherHelper;
 using Dazzle.Launcher.WorkspaceBrowser;
 using Dazzle.Model;
