@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Linq;
 using BrowserLauncher.WorkspaceBrowser;
@@ -71,14 +72,16 @@ namespace BrowserLauncher.Tests
         }
 
         [Fact]
-        public void WhenTheBrowserClosesTheManagerStopsForwardingAndCanConnectAgain()
+        public void WhenTheBrowserClosesOrTheHandlerFailsTheManagerStopsForwardingAndCanConnectAgain()
         {
             using (new FakeBrowser())
             {
                 WorkspaceBrowserManager manager;
+                RecordingHandler handler;
                 using (var pipe = new BrowserSide())
                 {
                     manager = pipe.Manager;
+                    handler = pipe.Handler;
                     Assert.True(manager.Initialize(false));
                 }
 
@@ -90,6 +93,16 @@ namespace BrowserLauncher.Tests
                 {
                     Assert.True(manager.Initialize(false));
                     Assert.True(manager.BrowserRunning());
+
+                    handler.Failure = new FormatException("not a browser message");
+                    pipe.WriteFrame("not json");
+                    Wait.Until(() => !manager.BrowserRunning());
+                }
+                EventManager.Raise("PrimaryTokenUpdated", "after failure");
+
+                using (new BrowserSide(manager))
+                {
+                    Assert.True(manager.Initialize(false));
                 }
             }
         }

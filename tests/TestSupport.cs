@@ -183,6 +183,7 @@ namespace BrowserLauncher.Tests
     internal sealed class RecordingHandler : IBrowserMessageHandler
     {
         public readonly BlockingCollection<string> Messages = new BlockingCollection<string>();
+        public Exception Failure;
 
         public string NextMessage()
         {
@@ -190,7 +191,14 @@ namespace BrowserLauncher.Tests
             return message;
         }
 
-        public void ProcessMessage(byte[] messageInBytes) => Messages.Add(Encoding.UTF8.GetString(messageInBytes));
+        public void ProcessMessage(byte[] messageInBytes)
+        {
+            if (Failure != null)
+            {
+                throw Failure;
+            }
+            Messages.Add(Encoding.UTF8.GetString(messageInBytes));
+        }
 
         public bool Initialized { get; set; }
         public IGlobalState State { get; set; }

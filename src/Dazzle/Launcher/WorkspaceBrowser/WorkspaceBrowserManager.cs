@@ -337,6 +337,8 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             catch(Exception e)
             {
                 Tracer.CEB.Error(e, "exception caught in ReadMessageAsync", Array.Empty<object>());
+                ManageEventHandlers(false);
+                OnBrowserClosed();
             }
         }
 
