@@ -73,7 +73,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             var connTimeoutSecs = key.GetValue(RegKeyCebConnectionTimeoutSecs);
             if (connTimeoutSecs != null)
             {
-                result = (int)connTimeoutSecs;
+                result = Convert.ToInt32(connTimeoutSecs);
             }
 
             return result;
@@ -86,7 +86,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             var usePrelaunchCommandline = key.GetValue("BrowserV2CommandlineModeEnabled");
             if (usePrelaunchCommandline != null)
             {
-                result = (int)usePrelaunchCommandline > 0;
+                result = Convert.ToInt32(usePrelaunchCommandline) > 0;
             }
 
             return result;
