@@ -48,12 +48,12 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
         public void SetMainWindowProcess()
         {
-            _mainProcess = processHelper.GetMainWindowProcess("ObrotroEnterpriseBrowser");
+            _mainProcess = processHelper.GetMainWindowProcess(Constants.ObrotroWorkspaceBrowser);
         }
 
         public bool IsBrowserRunning()
         {
-            return Process.GetProcessesByName("ObrotroEnterpriseBrowser").Length != 0;
+            return Process.GetProcessesByName(Constants.ObrotroWorkspaceBrowser).Length != 0;
         }
 
         public static bool IsProcessRunningSameSession(string processName)
@@ -152,7 +152,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             {
                 if (!_initialized && BrowserInstalled())
                 {
-                    var pipeName = string.Format("{0}-{1}", "Galretia-NMH-77D05AFD-4E48-4B77-A681-861374026AC9", Process.GetCurrentProcess().SessionId);
+                    var pipeName = string.Format("{0}-{1}", Constants.MessagingHostPipeName, Process.GetCurrentProcess().SessionId);
 
                     _pipeClient = new NamedPipeClient(pipeName);
 
@@ -389,10 +389,10 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
             try
             {
-                if (IsProcessRunningSameSession("ObrotroEnterpriseBrowser"))
+                if (IsProcessRunningSameSession(Constants.ObrotroWorkspaceBrowser))
                 {
                     Tracer.CEB.Trace("LaunchBrowserInStandaloneMode: Bringing the existing browser window to foreground", Array.Empty<object>());
-                    processHelper.BringWindowToForeground("ObrotroEnterpriseBrowser");
+                    processHelper.BringWindowToForeground(Constants.ObrotroWorkspaceBrowser);
                     return LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser;
                 }
 
