@@ -36,7 +36,7 @@ namespace Dazzle.BrowserLauncher.NativeMessagingHost
             }
             catch (Exception e) when (e is TimeoutException || e is IOException)
             {
-                Tracer.CEB.Error(e, "Could not connect to the browser pipe", Array.Empty<object>());
+                Tracer.CEB.Error(e, "Could not connect to the browser pipe");
                 return false;
             }
         }
@@ -54,7 +54,7 @@ namespace Dazzle.BrowserLauncher.NativeMessagingHost
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
             {
-                Tracer.CEB.Error(e, "Could not write to the browser pipe", Array.Empty<object>());
+                Tracer.CEB.Error(e, "Could not write to the browser pipe");
                 return false;
             }
         }

@@ -102,11 +102,11 @@ namespace Dazzle.Launcher.WorkspaceBrowser
                 _connectionTimeoutSecs = GetConnectionTimeoutSecs(key);
                 _browserV2CommandlineMode = GetBrowserV2CommandlineModeEnabled(key);
 
-                Tracer.CEB.Trace($"Loaded values are ExePath: {_browserExePath}, CmdLineArgs: {_browserCmdLineArgs}, ConnectionTimeoutSecs: {_connectionTimeoutSecs}, V2CommandlineMode: {_browserV2CommandlineMode}", Array.Empty<object>());
+                Tracer.CEB.Trace($"Loaded values are ExePath: {_browserExePath}, CmdLineArgs: {_browserCmdLineArgs}, ConnectionTimeoutSecs: {_connectionTimeoutSecs}, V2CommandlineMode: {_browserV2CommandlineMode}");
             }
             else
             {
-                Tracer.CEB.Trace($"Browser status is not enabled - {_browserStatus}", Array.Empty<object>());
+                Tracer.CEB.Trace($"Browser status is not enabled - {_browserStatus}");
             }
         }
 
@@ -115,10 +115,10 @@ namespace Dazzle.Launcher.WorkspaceBrowser
         {
             using (RegistryKey browserRegistry = key.OpenSubKey(RegPathCEB))
             {
-                Tracer.CEB.Trace(@"Loading browser registry - SOFTWARE\Obrotro\ObrotroEnterpriseBrowser", Array.Empty<object>());
+                Tracer.CEB.Trace(@"Loading browser registry - SOFTWARE\Obrotro\ObrotroEnterpriseBrowser");
                 if (browserRegistry != null)
                 {
-                    Tracer.CEB.Trace(@"Using registry hive - SOFTWARE\Obrotro\ObrotroEnterpriseBrowser", Array.Empty<object>());
+                    Tracer.CEB.Trace(@"Using registry hive - SOFTWARE\Obrotro\ObrotroEnterpriseBrowser");
                     LoadValues(browserRegistry);
                 }
                 else
@@ -133,12 +133,12 @@ namespace Dazzle.Launcher.WorkspaceBrowser
         // Backup check for reading V2 registry keys.
         private void TryLoadingCEBV2(RegistryKey key)
         {
-            Tracer.CEB.Trace(@"Loading browser registry - SOFTWARE\Obrotro\ObrotroEnterpriseBrowserV2", Array.Empty<object>());
+            Tracer.CEB.Trace(@"Loading browser registry - SOFTWARE\Obrotro\ObrotroEnterpriseBrowserV2");
             using (RegistryKey browserRegistry = key.OpenSubKey(RegPathCEBV2))
             {
                 if (browserRegistry != null)
                 {
-                    Tracer.CEB.Trace(@"Using registry hive - SOFTWARE\Obrotro\ObrotroEnterpriseBrowser", Array.Empty<object>());
+                    Tracer.CEB.Trace(@"Using registry hive - SOFTWARE\Obrotro\ObrotroEnterpriseBrowser");
                     LoadValues(browserRegistry);
                 }
             }
@@ -155,7 +155,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             }
             catch (Exception e)
             {
-                Tracer.CEB.Error(e, "exception caught while loading browser configuration", Array.Empty<object>());
+                Tracer.CEB.Error(e, "exception caught while loading browser configuration");
             }
         }
     }

@@ -86,7 +86,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             {
                 _browserMessageHandler.State = state;
                 _browserMessageHandler.Initialized = true;
-                Tracer.CEB.Trace("Browser message handler initalized", Array.Empty<object>());
+                Tracer.CEB.Trace("Browser message handler initalized");
             }
         }
 
@@ -169,7 +169,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
                 else
                 {
                     Tracer.CEB.Trace("Browser is already initialized and SSP is connected to browser: Initialized = {0}, BrowserInstalled = {1}", _initialized, BrowserInstalled());
-                    Tracer.CEB.AOLogUserActivityInfo(Dazzle.Config.SupportabilityPrefix + Dazzle.Config.SupportabilityWebApps + " Enterprise Browser is already initialized and SelfService is connected to browser", Array.Empty<object>());
+                    Tracer.CEB.AOLogUserActivityInfo(Dazzle.Config.SupportabilityPrefix + Dazzle.Config.SupportabilityWebApps + " Enterprise Browser is already initialized and SelfService is connected to browser");
                 }
             }
 
@@ -180,7 +180,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
         {
             if (subscribe)
             {
-                Tracer.CEB.Trace("Registering handlers for aml token update events", Array.Empty<object>());
+                Tracer.CEB.Trace("Registering handlers for aml token update events");
                 GalretiaBrowserHelper.Manager = this;
 
                 EventManager.Register(new List<string> { "PrimaryTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.PrimaryTokenUpdated);
@@ -188,7 +188,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             }
             else
             {
-                Tracer.CEB.Trace("Unregistering  handlers for aml token update events", Array.Empty<object>());
+                Tracer.CEB.Trace("Unregistering  handlers for aml token update events");
 
                 EventManager.Unregister(new List<string> { "PrimaryTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.PrimaryTokenUpdated);
                 EventManager.Unregister(new List<string> { "OIDCTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.OIDCTokenUpdated);
@@ -217,11 +217,11 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
                     if (isResourceLaunch)
                     {
-                        Tracer.CEB.Trace("StandAloneBrowser : Initialized IPC for browser resource launch", Array.Empty<object>());
+                        Tracer.CEB.Trace("StandAloneBrowser : Initialized IPC for browser resource launch");
                     }
                     else
                     {
-                        Tracer.CEB.Trace("StandAloneBrowser : Initialized IPC for browser standalone launch", Array.Empty<object>());
+                        Tracer.CEB.Trace("StandAloneBrowser : Initialized IPC for browser standalone launch");
                     }
                 }
                 else
@@ -234,7 +234,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             }
             else
             {
-                Tracer.CEB.Trace("Browser is already running and SSP has established communication with browser", Array.Empty<object>());
+                Tracer.CEB.Trace("Browser is already running and SSP has established communication with browser");
             }
 
             return result;
@@ -248,7 +248,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
         private void OnBrowserClosed()
         {
-            Tracer.CEB.Trace("OnBrowserClosed. Communication channel is closed", Array.Empty<object>());
+            Tracer.CEB.Trace("OnBrowserClosed. Communication channel is closed");
             lock (_browserLock)
             {
                 _browserRunning = false;
@@ -289,7 +289,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
         private async Task ReadMessageAsync(ManualResetEvent readyEvent)
         {
-            Tracer.CEB.Trace("ReadMessage loop started", Array.Empty<object>());
+            Tracer.CEB.Trace("ReadMessage loop started");
             var checkForReadyEvent = true;
             try
             {
@@ -310,7 +310,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
                     if ((await actualPrefixLength) == 0)
                     {
-                        Tracer.CEB.Trace("Browser has been closed, Will reset communication status with browser", Array.Empty<object>());
+                        Tracer.CEB.Trace("Browser has been closed, Will reset communication status with browser");
                         ManageEventHandlers(false);
                         OnBrowserClosed();
                     }
@@ -323,7 +323,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
 
                         if ((await _pipeClient.ReadAsync(message)) == 0)
                         {
-                            Tracer.CEB.Trace("Browser has been closed, Will reset communication status with browser", Array.Empty<object>());
+                            Tracer.CEB.Trace("Browser has been closed, Will reset communication status with browser");
                             ManageEventHandlers(false);
                             OnBrowserClosed();
                         }
@@ -336,7 +336,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             }
             catch(Exception e)
             {
-                Tracer.CEB.Error(e, "exception caught in ReadMessageAsync", Array.Empty<object>());
+                Tracer.CEB.Error(e, "exception caught in ReadMessageAsync");
                 ManageEventHandlers(false);
                 OnBrowserClosed();
             }
@@ -391,7 +391,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             {
                 if (IsProcessRunningSameSession(Constants.ObrotroWorkspaceBrowser))
                 {
-                    Tracer.CEB.Trace("LaunchBrowserInStandaloneMode: Bringing the existing browser window to foreground", Array.Empty<object>());
+                    Tracer.CEB.Trace("LaunchBrowserInStandaloneMode: Bringing the existing browser window to foreground");
                     processHelper.BringWindowToForeground(Constants.ObrotroWorkspaceBrowser);
                     return LaunchStatus.LaunchedWithAlreadyRunningEnterpriseBrowser;
                 }
@@ -428,7 +428,7 @@ namespace Dazzle.Launcher.WorkspaceBrowser
             }
             catch (Exception e)
             {
-                Tracer.CEB.Error(e, "LaunchWithBrowserV2UsingCommandline failed.", Array.Empty<object>());
+                Tracer.CEB.Error(e, "LaunchWithBrowserV2UsingCommandline failed.");
             }
 
             return success;
