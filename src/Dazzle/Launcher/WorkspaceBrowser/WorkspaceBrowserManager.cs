@@ -183,15 +183,15 @@ namespace Dazzle.Launcher.WorkspaceBrowser
                 Tracer.CEB.Trace("Registering handlers for aml token update events");
                 GalretiaBrowserHelper.Manager = this;
 
-                EventManager.Register(new List<string> { "PrimaryTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.PrimaryTokenUpdated);
-                EventManager.Register(new List<string> { "OIDCTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.OIDCTokenUpdated);
+                EventManager.Register(new List<string> { "PrimaryTokenUpdated" }, GalretiaBrowserHelper.PrimaryTokenUpdated);
+                EventManager.Register(new List<string> { "OIDCTokenUpdated" }, GalretiaBrowserHelper.OIDCTokenUpdated);
             }
             else
             {
                 Tracer.CEB.Trace("Unregistering  handlers for aml token update events");
 
-                EventManager.Unregister(new List<string> { "PrimaryTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.PrimaryTokenUpdated);
-                EventManager.Unregister(new List<string> { "OIDCTokenUpdated" }, Dazzle.BrowserLauncher.GalretiaBrowserHelper.OIDCTokenUpdated);
+                EventManager.Unregister(new List<string> { "PrimaryTokenUpdated" }, GalretiaBrowserHelper.PrimaryTokenUpdated);
+                EventManager.Unregister(new List<string> { "OIDCTokenUpdated" }, GalretiaBrowserHelper.OIDCTokenUpdated);
             }
         }
 
